@@ -7,7 +7,7 @@ using Castle.Windsor;
 
 namespace JalviNo.Common
 {
-    public class WindsorDependencyResolver : IDependencyResolver
+    public class WindsorDependencyResolver : System.Web.Http.Dependencies.IDependencyResolver
     {
         private readonly IWindsorContainer _container;
 

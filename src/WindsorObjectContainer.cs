@@ -108,7 +108,7 @@ namespace JalviNo.Common
             {
                 // Runs on every resolve and copies args into the resolution arguments, matched to
                 // constructor parameters by name.
-                registration.DynamicParameters(delegate (IKernel kernel, IDictionary parameters)
+                registration.DynamicParameters(delegate (IKernel kernel, Arguments parameters)
                 {
                     foreach (var item in args.Keys)
                     {
@@ -154,7 +154,7 @@ namespace JalviNo.Common
 
         public object Get(Type type, IDictionary arguments)
         {
-            return _container.Resolve(type, arguments);
+            return _container.Resolve(type, ToArguments(arguments));
         }
 
         public T Get<T>()
@@ -169,7 +169,7 @@ namespace JalviNo.Common
 
         public object Get(string key, IDictionary arguments)
         {
-            return _container.Resolve<object>(key, arguments);
+            return _container.Resolve<object>(key, ToArguments(arguments));
         }
 
         public T[] GetAll<T>()
@@ -207,6 +207,20 @@ namespace JalviNo.Common
             }
             return null;
         }
+        #endregion
+
+        #region 私有方法
+
+        private static Arguments ToArguments(IDictionary dictionary)
+        {
+            var arguments = new Arguments();
+            foreach (DictionaryEntry entry in dictionary)
+            {
+                arguments.Add(entry.Key, entry.Value);
+            }
+            return arguments;
+        }
+
         #endregion
 
         #region 私有字段

@@ -57,7 +57,7 @@ namespace JalviNo.Common.RabbitMq
        
 
         }
-        internal static IRequestClient<IRabbitRequest, IRabbitResponse<string>> CreateRequestClient(string virtualName, string queueId, int timespan)
+        internal static IRequestClient<IRabbitRequest> CreateRequestClient(string virtualName, string queueId, int timespan)
         {
             lock (_lock)
             {
@@ -70,7 +70,7 @@ namespace JalviNo.Common.RabbitMq
 
                 var sendUri = new Uri((div.RabbitchannelUrl.EndsWith("/") ? div.RabbitchannelUrl : div.RabbitchannelUrl + "/") + queueId);
                 // The timeout is in seconds.
-                return div.BusControler.CreateRequestClient<IRabbitRequest, IRabbitResponse<string>>(sendUri, TimeSpan.FromSeconds(timespan));
+                return div.BusControler.CreateRequestClient<IRabbitRequest>(sendUri, TimeSpan.FromSeconds(timespan));
             }
           
         }
@@ -79,8 +79,8 @@ namespace JalviNo.Common.RabbitMq
         {
             var client = CreateRequestClient(reqData.VirtualHost, reqData.RouteId, timeSpan);
             // Blocks the calling thread until the reply arrives or the request times out.
-            var response = client.Request(reqData).Result;
-            return response;
+            var response = client.GetResponse<IRabbitResponse<string>>(reqData).Result;
+            return response.Message;
         }
 
 
