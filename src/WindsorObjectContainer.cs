@@ -120,7 +120,7 @@ namespace JalviNo.Common
             {
                 // Each entry makes the constructor parameter named by the key take the component
                 // registered for the given type.
-                var dependenciesOverrideArray = dependencies.Select(d => Dependency.OnComponent(d.Key, d.Value)).ToArray();
+                var dependenciesOverrideArray = dependencies.Select(d => (Dependency)Dependency.OnComponent(d.Key, d.Value)).ToArray();
                 registration.DependsOn(dependenciesOverrideArray);
             }
 

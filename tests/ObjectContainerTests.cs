@@ -1,5 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Web;
+using Castle.DynamicProxy;
 using JalviNo.Common;
 using Xunit;
 
@@ -37,6 +41,94 @@ namespace BackEnd.Tests
 
         public class Clock
         {
+        }
+
+        public interface IPair
+        {
+            string First { get; }
+        }
+
+        public class Pair : IPair
+        {
+            public Pair(string first, string second)
+            {
+                First = first;
+            }
+
+            public string First { get; }
+        }
+
+        public interface IWelcome
+        {
+            string Text();
+        }
+
+        public interface IFormalWelcome : IWelcome
+        {
+        }
+
+        public class PlainWelcome : IWelcome
+        {
+            public string Text()
+            {
+                return "hi";
+            }
+        }
+
+        public class FormalWelcome : IFormalWelcome
+        {
+            public string Text()
+            {
+                return "good day";
+            }
+        }
+
+        public class Door : IWelcome
+        {
+            private readonly IWelcome _welcome;
+
+            public Door(IWelcome welcome)
+            {
+                _welcome = welcome;
+            }
+
+            public virtual string Text()
+            {
+                return _welcome.Text();
+            }
+        }
+
+        public class Upper : IInterceptor
+        {
+            public void Intercept(IInvocation invocation)
+            {
+                invocation.Proceed();
+                invocation.ReturnValue = ((string)invocation.ReturnValue).ToUpper();
+            }
+        }
+
+        [Fact]
+        public void RegistWiresArgsDependenciesAndInterceptorsPerWebRequest()
+        {
+            var container = ObjectContainerManager.GetCurrentObjectContainer();
+            container.Regist(typeof(IPair), typeof(Pair), new Dictionary<string, object> { { "second", "b" }, { "first", "a" } });
+            container.Regist(typeof(IWelcome), typeof(PlainWelcome));
+            container.Regist(typeof(IFormalWelcome), typeof(FormalWelcome));
+            container.Regist<Upper>();
+            container.Regist(typeof(Door), typeof(Door), null, new Dictionary<string, Type> { { "welcome", typeof(IFormalWelcome) } }, new[] { typeof(Upper) });
+
+            Assert.Throws<InvalidOperationException>(() => container.Get<IPair>());
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
+            try
+            {
+                Assert.Equal("a", container.Get<IPair>().First);
+                Assert.Same(container.Get<IPair>(), container.Get<IPair>());
+                Assert.Equal("GOOD DAY", container.Get<Door>().Text());
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
 
         [Fact]
