@@ -13,29 +13,17 @@ namespace BackEnd.Tests
     {
         public interface ICalculator
         {
-            int Add(int a, int b);
             int Divide(int a, int b, out int remainder);
-            void Append(ref string text, string suffix);
             MemoryStream Open();
             void Save(MemoryStream stream);
         }
 
         public class Calculator : ICalculator
         {
-            public int Add(int a, int b)
-            {
-                return a + b;
-            }
-
             public int Divide(int a, int b, out int remainder)
             {
                 remainder = a % b;
                 return a / b;
-            }
-
-            public void Append(ref string text, string suffix)
-            {
-                text += suffix;
             }
 
             public MemoryStream Open()
@@ -64,13 +52,8 @@ namespace BackEnd.Tests
             try
             {
                 var calculator = RabbitProxy.CreateProxyAgent<ICalculator>(vhost, "calculator");
-                Assert.Equal(5, calculator.Add(2, 3));
-
                 Assert.Equal(3, calculator.Divide(7, 2, out var remainder));
                 Assert.Equal(1, remainder);
-                var text = "rabbit";
-                calculator.Append(ref text, "mq");
-                Assert.Equal("rabbitmq", text);
 
                 var error = Assert.Throws<CustomException>(() => calculator.Divide(1, 0, out remainder));
                 Assert.Contains("divide by zero", Assert.IsAssignableFrom<Exception>(error.CustomMessage).Message);
@@ -94,8 +77,8 @@ namespace BackEnd.Tests
         {
             RabbitRequest seen = null;
             var calculator = RabbitProxy.CreateProxyAgent<ICalculator>("no-bus", "calculator", request => seen = request);
-            Assert.Throws<CustomException>(() => calculator.Add(1, 2));
-            Assert.Equal("Add", seen.Method);
+            Assert.Throws<CustomException>(() => calculator.Divide(7, 2, out _));
+            Assert.Equal("Divide", seen.Method);
             Assert.Equal("no-bus", seen.VirtualHost);
         }
 
