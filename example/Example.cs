@@ -21,8 +21,9 @@ namespace Example
         {
             GlobalConfiguration.Configure(Configure);
             var settings = ConfigurationManager.AppSettings;
-            RabbitMqManager.CreateRabbitMqBus(settings["RabbitMqAddress"], settings["RabbitMqVirtualHost"], settings["RabbitMqUser"], settings["RabbitMqPassword"]);
-            _remoteService = RemoteService.Start(settings["RabbitMqAddress"], settings["RabbitMqVirtualHost"], settings["RabbitMqUser"], settings["RabbitMqPassword"], "calculator", new Calculator());
+            string address = settings["RabbitMqAddress"], virtualHost = settings["RabbitMqVirtualHost"], user = settings["RabbitMqUser"], password = settings["RabbitMqPassword"];
+            RabbitMqManager.CreateRabbitMqBus(address, virtualHost, user, password);
+            _remoteService = RemoteService.Start(address, virtualHost, user, password, "calculator", new Calculator());
         }
 
         protected void Application_End()

@@ -4,6 +4,7 @@ using JalviNo.Common;
 using JalviNo.Common.RabbitMq;
 using JalviNo.RabbitMassTransit;
 using MassTransit;
+using Example;
 using Stubs;
 using Xunit;
 
@@ -11,29 +12,10 @@ namespace BackEnd.Tests
 {
     public class RabbitProxyTests
     {
-        public interface ICalculator
+        public interface IFiles
         {
-            int Divide(int a, int b, out int remainder);
             MemoryStream Open();
             void Save(MemoryStream stream);
-        }
-
-        public class Calculator : ICalculator
-        {
-            public int Divide(int a, int b, out int remainder)
-            {
-                remainder = a % b;
-                return a / b;
-            }
-
-            public MemoryStream Open()
-            {
-                return new MemoryStream();
-            }
-
-            public void Save(MemoryStream stream)
-            {
-            }
         }
 
         // Settings that point at this machine's RabbitMQ; tests/run sets them.
@@ -85,9 +67,9 @@ namespace BackEnd.Tests
         [Fact]
         public void RefusesStreamTypes()
         {
-            var calculator = RabbitProxy.CreateProxyAgent<ICalculator>("no-bus", "calculator");
-            Assert.Throws<ArgumentException>(() => calculator.Open());
-            Assert.Throws<ArgumentException>(() => calculator.Save(new MemoryStream()));
+            var files = RabbitProxy.CreateProxyAgent<IFiles>("no-bus", "files");
+            Assert.Throws<ArgumentException>(() => files.Open());
+            Assert.Throws<ArgumentException>(() => files.Save(new MemoryStream()));
         }
     }
 }
