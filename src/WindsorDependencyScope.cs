@@ -11,6 +11,7 @@ namespace JalviNo.Common
     {
         private readonly IWindsorContainer _container;
         private readonly IDisposable _scope;
+        private readonly List<object> _resolved = new List<object>();
 
         public WindsorDependencyScope(IWindsorContainer container)
         {
@@ -22,21 +23,28 @@ namespace JalviNo.Common
 
         public object GetService(System.Type serviceType)
         {
-            return _container.Kernel.HasComponent(serviceType) ? _container.Resolve(serviceType) : null;
+            if (!_container.Kernel.HasComponent(serviceType))
+                return null;
+            var service = _container.Resolve(serviceType);
+            _resolved.Add(service);
+            return service;
         }
 
         public IEnumerable<object> GetServices(System.Type serviceType)
         {
             // ResolveAll returns an empty array when nothing is registered, so no HasComponent
             // check is needed.
-            return _container.ResolveAll(serviceType).Cast<object>();
+            var services = _container.ResolveAll(serviceType).Cast<object>().ToArray();
+            _resolved.AddRange(services);
+            return services;
         }
 
         /// <summary>
-        /// Ends only the request scope. The container stays alive.
+        /// Releases what this scope resolved and ends the request scope. The container stays alive.
         /// </summary>
         public void Dispose()
         {
+            _resolved.ForEach(_container.Release);
             _scope.Dispose();
         }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -5,6 +6,7 @@ using System.Web;
 using System.Web.Http;
 using Castle.MicroKernel.Registration;
 using Example;
+using JalviNo.Common;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,7 +14,18 @@ namespace BackEnd.Tests
 {
     public class WebTests
     {
-        private static readonly HttpClient Client = new HttpClient(new HttpServer(CreateConfiguration()));
+        private static readonly HttpConfiguration Configuration = CreateConfiguration();
+        private static readonly HttpClient Client = new HttpClient(new HttpServer(Configuration));
+
+        public class Note : IDisposable
+        {
+            public bool Disposed { get; private set; }
+
+            public void Dispose()
+            {
+                Disposed = true;
+            }
+        }
 
         private static HttpConfiguration CreateConfiguration()
         {
@@ -44,6 +57,18 @@ namespace BackEnd.Tests
         public void WindsorCreatesTheControllerWithItsService()
         {
             Assert.Equal("Hello, Ann!", (string)Get("api/greeting/greet?name=Ann", HttpStatusCode.OK)["message"]);
+        }
+
+        [Fact]
+        public void DependencyScopeReleasesTheTransientComponentsItResolved()
+        {
+            ObjectContainerManager.GetCurrentObjectContainer().Regist<Note>("note");
+            Note note;
+            using (var scope = Configuration.DependencyResolver.BeginScope())
+            {
+                note = (Note)scope.GetService(typeof(Note));
+            }
+            Assert.True(note.Disposed);
         }
 
         [Fact]
