@@ -4,6 +4,7 @@ using JalviNo.Common;
 using JalviNo.Common.RabbitMq;
 using JalviNo.RabbitMassTransit;
 using MassTransit;
+using MassTransit.RabbitMqTransport;
 using Example;
 using Stubs;
 using Xunit;
@@ -45,6 +46,13 @@ namespace BackEnd.Tests
                 RabbitMqManager.StopRabbitMqlBus();
                 service.Stop(TimeSpan.FromSeconds(10));
             }
+        }
+
+        [Fact]
+        public void CreateRabbitMqBusThrowsWhenTheBrokerRefusesTheUser()
+        {
+            string address = Setting("RABBITMQ_ADDRESS", "localhost"), vhost = Setting("RABBITMQ_VHOST", "backend-tests");
+            Assert.ThrowsAny<RabbitMqConnectionException>(() => RabbitMqManager.CreateRabbitMqBus(address, vhost, "no-such-user", "wrong"));
         }
 
         [Fact]

@@ -40,18 +40,12 @@ namespace JalviNo.Common.RabbitMq
                     });
                 });
 
-                // If Start throws, the host is not added, so a later CreateRequestClient for that
-                // name throws.
-                try
-                {
-                    busControler.Start();
-                    vHost.BusControler = busControler;
-                    // The map key is the virtual host name, which CreateRequestClient matches
-                    // against VirutalHost.
-                    Hosts.TryAdd(virutalHost, vHost);
-                }
-                catch (Exception ex)
-                { }
+                // If Start throws, the host is not added and the caller gets the error.
+                busControler.Start();
+                vHost.BusControler = busControler;
+                // The map key is the virtual host name, which CreateRequestClient matches
+                // against VirutalHost.
+                Hosts.TryAdd(virutalHost, vHost);
 
             }
        
