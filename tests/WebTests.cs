@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -16,16 +15,6 @@ namespace BackEnd.Tests
     {
         private static readonly HttpConfiguration Configuration = CreateConfiguration();
         private static readonly HttpClient Client = new HttpClient(new HttpServer(Configuration));
-
-        public class Note : IDisposable
-        {
-            public bool Disposed { get; private set; }
-
-            public void Dispose()
-            {
-                Disposed = true;
-            }
-        }
 
         private static HttpConfiguration CreateConfiguration()
         {
@@ -62,13 +51,13 @@ namespace BackEnd.Tests
         [Fact]
         public void DependencyScopeReleasesTheTransientComponentsItResolved()
         {
-            ObjectContainerManager.GetCurrentObjectContainer().Regist<Note>("note");
-            Note note;
+            ObjectContainerManager.GetCurrentObjectContainer().Regist<ObjectContainerTests.Greeter>("scopeGreeter");
+            ObjectContainerTests.Greeter greeter;
             using (var scope = Configuration.DependencyResolver.BeginScope())
             {
-                note = (Note)scope.GetService(typeof(Note));
+                greeter = (ObjectContainerTests.Greeter)scope.GetService(typeof(ObjectContainerTests.Greeter));
             }
-            Assert.True(note.Disposed);
+            Assert.True(greeter.Disposed);
         }
 
         [Fact]
