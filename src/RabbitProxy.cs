@@ -13,7 +13,7 @@ namespace JalviNo.Common
         /// </summary>
         private static readonly ProxyGenerator _generator = new ProxyGenerator();
 
-        public static T CreateProxyAgent<T>(String virutalChannel, String routeId, Action<RabbitRequest> paramInvoke = null) where T : class
+        public static T CreateProxyAgent<T>(String virtualChannel, String routeId, Action<RabbitRequest> paramInvoke = null) where T : class
         {
             // The string overload of ArgumentNullException takes a parameter name, so this text
             // ends up in ParamName.
@@ -21,13 +21,13 @@ namespace JalviNo.Common
             {
                 throw new ArgumentNullException("QueueID is null 无法创建代理");
             }
-            if (String.IsNullOrEmpty(virutalChannel))
+            if (String.IsNullOrEmpty(virtualChannel))
             {
                 throw new ArgumentNullException("Channel is null 无法创建代理");
             }
             // Each proxy gets its own interceptor, which keeps the request and reply of the
             // current call in fields.
-            var rpcInterceptor = new RabbitMqInvokerInterceptor(routeId, virutalChannel)
+            var rpcInterceptor = new RabbitMqInvokerInterceptor(routeId, virtualChannel)
             {
                 BeforeInvokeAction = paramInvoke
             };
@@ -47,10 +47,10 @@ namespace JalviNo.Common
         /// func is evaluated once, when the proxy is created. This overload sets no
         /// BeforeInvokeAction.
         /// </summary>
-        public static T CreateProxyAgent<T>(String virutalChannel, Func<String> func) where T : class
+        public static T CreateProxyAgent<T>(String virtualChannel, Func<String> func) where T : class
         {
             var routeId = func();
-            return CreateProxyAgent<T>(virutalChannel, routeId);
+            return CreateProxyAgent<T>(virtualChannel, routeId);
         }
     }
 }

@@ -15,23 +15,23 @@ namespace JalviNo.Common.RabbitMq
     {
         static object _lock = new object();
         static ConcurrentDictionary<string, RabbitVirtualHost> Hosts = new ConcurrentDictionary<string, RabbitVirtualHost>();
-        public static void CreateRabbitMqBus(string address,string virutalHost,string uid,string pwd)
+        public static void CreateRabbitMqBus(string address,string virtualHost,string uid,string pwd)
         {
-            var realRabbitMQHost = string.IsNullOrEmpty(virutalHost) ? address : $"{address}/{virutalHost}";
+            var realRabbitMQHost = string.IsNullOrEmpty(virtualHost) ? address : $"{address}/{virtualHost}";
             var vHost = new RabbitVirtualHost()
             {
                 Pwd = pwd,
                 Uid = uid,
-                VirutalHost = virutalHost,
+                VirtualHost = virtualHost,
             };
 
             // Repeated calls for an already registered virtual host do nothing, so new credentials
             // or addresses for that name are ignored.
-            if (!Hosts.Keys.Contains(virutalHost))
+            if (!Hosts.Keys.Contains(virtualHost))
             {
                 realRabbitMQHost = $"rabbitmq://{realRabbitMQHost}";
-                vHost.RabbitchannelUrl = realRabbitMQHost;
-                var busControler = Bus.Factory.CreateUsingRabbitMq(x =>
+                vHost.RabbitChannelUrl = realRabbitMQHost;
+                var busControl = Bus.Factory.CreateUsingRabbitMq(x =>
                 {
                     x.Host(new Uri(realRabbitMQHost), h =>
                     {
@@ -41,37 +41,37 @@ namespace JalviNo.Common.RabbitMq
                 });
 
                 // If Start throws, the host is not added and the caller gets the error.
-                busControler.Start();
-                vHost.BusControler = busControler;
+                busControl.Start();
+                vHost.BusControl = busControl;
                 // The map key is the virtual host name, which CreateRequestClient matches
-                // against VirutalHost.
-                Hosts.TryAdd(virutalHost, vHost);
+                // against VirtualHost.
+                Hosts.TryAdd(virtualHost, vHost);
 
             }
        
 
         }
-        internal static IRequestClient<IRabbitRequest> CreateRequestClient(string virtualName, string queueId, int timespan)
+        internal static IRequestClient<IRabbitRequest> CreateRequestClient(string virtualName, string queueId, int timeoutSeconds)
         {
             lock (_lock)
             {
-                // Lookup scans values by VirutalHost rather than indexing by key.
-                var div = Hosts.Values.FirstOrDefault(f => f.VirutalHost == virtualName);
-                if(div==null)
+                // Lookup scans values by VirtualHost rather than indexing by key.
+                var host = Hosts.Values.FirstOrDefault(f => f.VirtualHost == virtualName);
+                if(host==null)
                     throw new NotImplementedException("Rabbit请求服务创建失败");
                 if(string.IsNullOrEmpty(queueId))
                     throw new ArgumentNullException("Rabbit请求信道不允许为空");
 
-                var sendUri = new Uri((div.RabbitchannelUrl.EndsWith("/") ? div.RabbitchannelUrl : div.RabbitchannelUrl + "/") + queueId);
+                var sendUri = new Uri((host.RabbitChannelUrl.EndsWith("/") ? host.RabbitChannelUrl : host.RabbitChannelUrl + "/") + queueId);
                 // The timeout is in seconds.
-                return div.BusControler.CreateRequestClient<IRabbitRequest>(sendUri, TimeSpan.FromSeconds(timespan));
+                return host.BusControl.CreateRequestClient<IRabbitRequest>(sendUri, TimeSpan.FromSeconds(timeoutSeconds));
             }
           
         }
 
-        internal static IRabbitResponse<string> PostRabbitRequest(IRabbitRequest reqData,int timeSpan=10)
+        internal static IRabbitResponse<string> PostRabbitRequest(IRabbitRequest reqData,int timeoutSeconds=10)
         {
-            var client = CreateRequestClient(reqData.VirtualHost, reqData.RouteId, timeSpan);
+            var client = CreateRequestClient(reqData.VirtualHost, reqData.RouteId, timeoutSeconds);
             // Blocks the calling thread until the reply arrives or the request times out.
             var response = client.GetResponse<IRabbitResponse<string>>(reqData).Result;
             return response.Message;
@@ -89,11 +89,11 @@ namespace JalviNo.Common.RabbitMq
                 // others.
                 Hosts.Values.ToList().ForEach(host => {
 
-                    if (host.BusControler!=null)
+                    if (host.BusControl!=null)
                     {
                         try
                         {
-                            host.BusControler.Stop(TimeSpan.FromSeconds(10));
+                            host.BusControl.Stop(TimeSpan.FromSeconds(10));
                         }
                         catch(Exception ex)
                         { }
@@ -108,10 +108,10 @@ namespace JalviNo.Common.RabbitMq
 
     internal class RabbitVirtualHost
     {
-        public string VirutalHost { get; set; }
+        public string VirtualHost { get; set; }
         public string Uid { get; set; }
         public string Pwd { get; set; }
-        public IBusControl BusControler { get; set; }
-        public string RabbitchannelUrl { get; set; }
+        public IBusControl BusControl { get; set; }
+        public string RabbitChannelUrl { get; set; }
     }
 }
