@@ -9,16 +9,16 @@ namespace JalviNo.Common
     public class CastleFoundation
     {
         private static IWindsorContainer _container;
-        private static object _iresovler;
+        private static object _resolver;
 
         public static void ConfigureWindsor(Assembly assembly, Action<IWindsorContainer> action = null)
         {
-            var regiter = Classes.FromAssembly(assembly);
+            var classes = Classes.FromAssembly(assembly);
             // The container comes from the process-wide ObjectContainerManager, so controllers
             // registered here share one container with everything registered through
             // IObjectContainer.
             _container = ObjectContainerManager.GetCurrentObjectContainer().GetWindsorContainer<IWindsorContainer>();
-            _container.Register(regiter.BasedOn<System.Web.Http.ApiController>().LifestylePerWebRequest());
+            _container.Register(classes.BasedOn<System.Web.Http.ApiController>().LifestylePerWebRequest());
             if (action != null)
             {
                 action(_container);
@@ -27,7 +27,7 @@ namespace JalviNo.Common
             // of a service get an empty collection when nothing is registered.
             _container.Kernel.Resolver.AddSubResolver(new CollectionResolver(_container.Kernel, true));
 
-            _iresovler = new WindsorDependencyResolver(_container);
+            _resolver = new WindsorDependencyResolver(_container);
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace JalviNo.Common
             var compositionRoot = new WindsorCompositionRoot(_container);
             if (registApiRoute != null)
             {
-                registApiRoute(compositionRoot, _iresovler);
+                registApiRoute(compositionRoot, _resolver);
             }
         }
 

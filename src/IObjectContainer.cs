@@ -32,7 +32,7 @@ namespace JalviNo.Common
         /// args supplies constructor values, dependencies maps parameter names to types, and
         /// interceptors wrap the component.
         /// </summary>
-        void Regist(Type serviceType, Type implentationType, IDictionary<string, object> args = null, IDictionary<string, Type> dependencies = null, Type[] interceptors = null);
+        void Regist(Type serviceType, Type implementationType, IDictionary<string, object> args = null, IDictionary<string, Type> dependencies = null, Type[] interceptors = null);
         void Regist<T>(string key);
         void Regist<T>() where T : class;
         void Remove<T>(string key);

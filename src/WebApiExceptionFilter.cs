@@ -109,21 +109,21 @@ namespace JalviNo.Common
             var result = new StringBuilder();
             using (var output = new System.IO.StringWriter(result))
             {
-                var serirializer = new JsonSerializer();
+                var serializer = new JsonSerializer();
                 if (converters != null && converters.Length > 0)
                 {
-                    converters.ToList().ForEach(c => serirializer.Converters.Add(c));
+                    converters.ToList().ForEach(c => serializer.Converters.Add(c));
                 }
                 else
                 {
-                    serirializer.Converters.Add(new IsoDateTimeConverter() {DateTimeFormat = "yyyy-MM-dd HH:mm:ss"});
+                    serializer.Converters.Add(new IsoDateTimeConverter() {DateTimeFormat = "yyyy-MM-dd HH:mm:ss"});
                 }
                 JsonWriter jw = new JsonTextWriter(output);
                 if (formatjson)
                 {
                     jw.Formatting = Formatting.Indented;
                 }
-                serirializer.Serialize(jw, anonymousArgs);
+                serializer.Serialize(jw, anonymousArgs);
             }
             return result.ToString();
         }

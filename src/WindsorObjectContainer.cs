@@ -94,16 +94,16 @@ namespace JalviNo.Common
         /// 指定参数注册
         /// </summary>
         /// <param name="serviceType">被注册的类型</param>
-        /// <param name="implentationType">实现类型</param>
+        /// <param name="implementationType">实现类型</param>
         /// <param name="args">构造函数参数</param>
         /// <param name="dependencies">构造函数中的依赖注入</param>
         /// <param name="interceptors"></param>
-        public void Regist(Type serviceType, Type implentationType, IDictionary<string, object> args = null, IDictionary<string, Type> dependencies = null, Type[] interceptors = null)
+        public void Regist(Type serviceType, Type implementationType, IDictionary<string, object> args = null, IDictionary<string, Type> dependencies = null, Type[] interceptors = null)
         {
             // Every registration made here is named by the service's FullName and lives per web
             // request. A second implementation of the same service is rejected as a duplicate
             // name, and resolving outside an HTTP request fails.
-            var registration = Component.For(serviceType).ImplementedBy(implentationType);
+            var registration = Component.For(serviceType).ImplementedBy(implementationType);
             if (args != null && args.Keys.Count > 0)
             {
                 // Runs on every resolve and copies args into the resolution arguments, matched to
