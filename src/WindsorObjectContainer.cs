@@ -201,7 +201,7 @@ namespace JalviNo.Common
         /// </summary>
         public T GetWindsorContainer<T>() where T : class
         {
-            if ((typeof(T) == typeof(IWindsorContainer)))
+            if (typeof(T) == typeof(IWindsorContainer))
             {
                 return _container as T;
             }

@@ -142,7 +142,7 @@ namespace JalviNo.Common.RabbitMq
         {
             // An empty reply gives false, 0 or "" for bool, decimal and string. Other return types
             // keep ReturnValue unset.
-            if (_resultData == null || string.IsNullOrEmpty(_resultData.ToString()))
+            if (_resultData == null || string.IsNullOrEmpty(_resultData))
             {
                 if (invocation.Method.ReturnType == typeof(bool))
                 {
@@ -197,9 +197,9 @@ namespace JalviNo.Common.RabbitMq
 
         private void SetArgsValue(IInvocation invocation, ParameterInfo[] parameters)
         {
-            // num counts only by-ref parameters. For (int a, ref string b, out int c), _args[0]
-            // fills b and _args[1] fills c.
-            var num = 0;
+            // byRefIndex counts only by-ref parameters. For (int a, ref string b, out int c),
+            // _args[0] fills b and _args[1] fills c.
+            var byRefIndex = 0;
             for (var i = 0; i <= parameters.Length - 1; i++)
             {
                 if (parameters[i].ParameterType.IsByRef)
@@ -207,17 +207,17 @@ namespace JalviNo.Common.RabbitMq
                     // Uses the runtime type of the current value when there is one. Otherwise it
                     // uses the by-ref element type, e.g. string for ref string.
                     var type = invocation.Arguments[i] == null ? parameters[i].ParameterType.HasElementType ? parameters[i].ParameterType.GetElementType() : parameters[i].ParameterType : invocation.Arguments[i].GetType();
-                    var value = JsonConvert.DeserializeObject(_args[num], type, new JsonSerializerSettings
+                    var value = JsonConvert.DeserializeObject(_args[byRefIndex], type, new JsonSerializerSettings
                     {
                         NullValueHandling = NullValueHandling.Ignore
                     });
-                    num++;
+                    byRefIndex++;
                     // DynamicProxy copies values written into Arguments back to the caller's ref
                     // and out variables.
                     invocation.Arguments[i] = value;
                 }
             }
         }
+        #endregion
     }
-    #endregion
 }
